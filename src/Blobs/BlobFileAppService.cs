@@ -325,7 +325,7 @@ public class BlobFileAppService : ApplicationService, IBlobFileAppService
             thumbnailHeight = (int)((double)1 * maxW / image.Width * image.Height);
             thumbnailWidth = maxW;
         }
-        if (maxH > 0 && image.Height > maxH)
+        if (maxH > 0 && (isok ? thumbnailHeight : image.Height) > maxH)
         {
             isok = true;
             thumbnailWidth = (int)((double)1 * maxH / image.Height * image.Width);

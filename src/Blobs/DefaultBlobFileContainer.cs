@@ -7,7 +7,7 @@ namespace IxvoLio.Abp.Platform.Blobs
     /// renaming it points at a different store.
     /// </summary>
     [BlobContainerName("platform-images")]
-    public class ImageContainer
+    public class DefaultBlobFileContainer
     {
     }
 }

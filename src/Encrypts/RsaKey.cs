@@ -1,0 +1,16 @@
+using System;
+using Volo.Abp.Domain.Entities;
+
+namespace IxvoLio.Abp.Platform.Encrypts;
+
+/// <summary>
+/// An RSA key pair (PEM text) for one range
+/// </summary>
+public class RsaKey : Entity<Guid>
+{
+    public string PublicKey { get; set; }
+
+    public string PrivateKey { get; set; }
+
+    public int Range { get; set; }
+}

@@ -1,0 +1,5 @@
+namespace IxvoLio.Abp.Platform.Localization;
+
+public class PlatformResource
+{
+}

@@ -1,0 +1,9 @@
+using Volo.Abp.Application;
+using Volo.Abp.Modularity;
+
+namespace IxvoLio.Abp.Platform;
+
+[DependsOn(typeof(AbpDddApplicationModule))]
+public class PlatformApplicationContractsModule : AbpModule
+{
+}
