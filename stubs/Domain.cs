@@ -34,7 +34,6 @@ namespace Volo.Abp.Domain.Entities
 
     public static class EntityHelper
     {
-        /// <summary>Sets the id from <paramref name="idFactory"/> when the entity has none yet.</summary>
         public static void TrySetId<TKey>(Entity<TKey> entity, Func<TKey> idFactory, bool checkForDisableIdGenerationAttribute = false)
         {
             if (EqualityComparer<TKey>.Default.Equals(entity.Id, default))

@@ -4,9 +4,6 @@ using Volo.Abp.Domain.Entities;
 
 namespace IxvoLio.Abp.Platform.Blobs;
 
-/// <summary>
-/// A stored file: its record, the blob itself is kept under FilePath in the blob container
-/// </summary>
 public class BlobFile : Entity<Guid>, IHasCreationTime
 {
     public string FileName { get; set; }

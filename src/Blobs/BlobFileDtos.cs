@@ -21,9 +21,6 @@ public class BlobFileDto : EntityDto<Guid>
     public Guid? UserId { get; set; }
 }
 
-/// <summary>
-/// Records a blob that is already in the container
-/// </summary>
 public class CreateBlobFileDto
 {
     public string FileName { get; set; }
@@ -43,17 +40,14 @@ public class UploadStreamInputDto : UploadInputDtoBase
 
 public abstract class UploadInputDtoBase
 {
-    /// <summary>Default for an IRemoteStreamContent: the file's own name</summary>
     public string? FileName { get; set; }
 
-    /// <summary>Default: a folder named by today's date (yyyyMMdd)</summary>
     public string? FolderPath { get; set; }
 
     public string? ProviderKey { get; set; }
 
     public string? ProviderName { get; set; }
 
-    /// <summary>Default: the current user</summary>
     public Guid? UserId { get; set; }
 
     /// <summary>1: thumbnail to MaxWidth/MaxHeight; 0: as the settings say</summary>

@@ -3,9 +3,6 @@ using Volo.Abp.Domain.Entities;
 
 namespace IxvoLio.Abp.Platform.Encrypts;
 
-/// <summary>
-/// An RSA key pair (PEM text) for one range
-/// </summary>
 public class RsaKey : Entity<Guid>
 {
     public string PublicKey { get; set; }

@@ -32,10 +32,6 @@ public interface ISysCodeAppService : IApplicationService
 
     Task<List<SysCodeDto>> FindChildrenAsync(long? parentId, bool recursive = false);
 
-    /// <summary>
-    /// The children of the code with <paramref name="standardCode"/> in the tree of <paramref name="topStandardCode"/>
-    /// (of its root when <paramref name="standardCode"/> is empty)
-    /// </summary>
     Task<List<SysCodeDto>> FindChildrenAsync(string topStandardCode, string standardCode = "", bool recursive = false);
 
     Task<List<SysCodeDto>> GetListAsync(List<long> ids);

@@ -5,10 +5,8 @@ namespace IxvoLio.Abp.Platform.SysCodes;
 
 public interface ISysCodeManager
 {
-    /// <summary>Gives the code its Code and TopStandardCode and inserts it</summary>
     Task<SysCode> CreateAsync(SysCode sysCode);
 
-    /// <summary>Renumbers the children of <paramref name="parentId"/> (the roots when null) in SortIndex order</summary>
     Task ReGenerateCodeAsync(long? parentId);
 
     Task<List<SysCode>> FindChildrenAsync(long? parentId, bool recursive = false);

@@ -5,10 +5,8 @@ namespace IxvoLio.Abp.Platform.SysCodes;
 
 public interface ISysCodeRepository : IRepository<SysCode, long>
 {
-    /// <summary>The largest SortIndex of the children of <paramref name="parentId"/>, 0 when it has none</summary>
     Task<int> GetMaxSortIndexAsync(long? parentId);
 
-    /// <summary>Whether a child of <paramref name="parentId"/> other than <paramref name="id"/> has <paramref name="standardCode"/></summary>
     Task<bool> ExistStandardCodeAsync(string standardCode, long? parentId, long? id);
 
     Task<SysCode?> GetByCodeAsync(string code);

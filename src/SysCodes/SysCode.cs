@@ -2,9 +2,6 @@ using Volo.Abp.Domain.Entities;
 
 namespace IxvoLio.Abp.Platform.SysCodes;
 
-/// <summary>
-/// A system code, one node of a tree
-/// </summary>
 public class SysCode : Entity<long>
 {
     public long? ParentId { get; set; }
@@ -16,7 +13,6 @@ public class SysCode : Entity<long>
 
     public string? StandardCode { get; set; }
 
-    /// <summary>The StandardCode of the root of this code's tree</summary>
     public string? TopStandardCode { get; set; }
 
     public int SortIndex { get; set; }
