@@ -54,11 +54,13 @@ public class SysCodeManager : ISysCodeManager, ITransientDependency
 
     public async Task<List<SysCode>> FindChildrenAsync(long? parentId, bool recursive = false)
     {
-        if (!recursive || !parentId.HasValue)
+        if (!recursive)
         {
-            return recursive
-                ? (await _sysCodeRepository.GetQueryableAsync()).ToList()
-                : await _sysCodeRepository.GetListAsync(x => x.ParentId == parentId);
+            return await _sysCodeRepository.GetListAsync(x => x.ParentId == parentId);
+        }
+        if (!parentId.HasValue)
+        {
+            return (await _sysCodeRepository.GetQueryableAsync()).ToList();
         }
         var parent = await _sysCodeRepository.GetAsync(parentId.Value);
         return await _sysCodeRepository.GetListAsync(x => x.Code.StartsWith(parent.Code + "."));
