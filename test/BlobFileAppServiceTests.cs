@@ -129,5 +129,6 @@ public class BlobFileAppServiceTests
             Assert.NotNull(await blobs.GetFileAsync(uploaded.Id));
         }
         await Assert.ThrowsAsync<AbpAuthorizationException>(() => blobs.GetFileAsync("a", "b"));
+        await Assert.ThrowsAsync<AbpAuthorizationException>(() => blobs.ReNameFileAsync(Guid.NewGuid(), new BlobFileReNameDto()));
     }
 }

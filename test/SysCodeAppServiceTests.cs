@@ -40,6 +40,8 @@ public class SysCodeAppServiceTests : IAsyncLifetime
         Assert.Equal(("00001.00001.00001", "AREA"), (_city.Code, _city.TopStandardCode));
         Assert.Equal(new[] { ("00001.00002", 15, "AREA"), ("00001.00003", 25, "AREA") }, _southEast.Select(x => (x.Code, x.SortIndex, x.TopStandardCode)));
         Assert.Equal((true, false), ((await _codes.GetAsync(_area.Id)).HasChildren, (await _codes.GetAsync(_color.Id)).HasChildren));
+        await _codes.InsertAsync(new CreateSysCodeDto { ParentId = _color.Id, Name = "Red" });
+        Assert.True((await _codes.GetAsync(_color.Id)).HasChildren);
     }
 
     [Fact]
@@ -56,13 +58,18 @@ public class SysCodeAppServiceTests : IAsyncLifetime
     {
         Assert.Equal("Color", (await _codes.GetAsync(_color.Id)).Name);
         Assert.Equal("South", (await _codes.FindAsync(_southEast[0].Id)).Name);
+        Assert.Equal(_color.Id, (await _codes.GetByStandardCodeAsync("COLOR")).Id);
+        Assert.True((await _codes.GetAsync(_north.Id)).HasChildren);
 
         await _codes.UpdateAsync(_color.Id, new UpdateSysCodeDto { Name = "Colour", StandardCode = "COLOUR", SortIndex = 7, Flag = 0 });
         await _codes.DeleteAsync(_southEast[0].Id);
+        await _codes.DeleteAsync(_city.Id);
 
         var color = await _codes.GetAsync(_color.Id);
         Assert.Equal(("Colour", "COLOUR", 7, 0), (color.Name, color.StandardCode, color.SortIndex, color.Flag));
         Assert.Null(await _codes.FindAsync(_southEast[0].Id));
+        Assert.Null(await _codes.GetByStandardCodeAsync("COLOR"));
+        Assert.False((await _codes.GetAsync(_north.Id)).HasChildren);
     }
 
     [Fact]

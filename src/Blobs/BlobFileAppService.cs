@@ -308,6 +308,7 @@ public class BlobFileAppService : ApplicationService, IBlobFileAppService
 
     public async Task<BlobFileDto> ReNameFileAsync(Guid id, BlobFileReNameDto input)
     {
+        await CheckAuthorizedAsync();
         var entity = await _repository.GetAsync(id);
         entity.FileName = input.FileName;
         await _repository.UpdateAsync(entity);
@@ -335,7 +336,7 @@ public class BlobFileAppService : ApplicationService, IBlobFileAppService
         {
             return source;
         }
-        var tb = image.ThumbnailImage(thumbnailWidth, thumbnailHeight);
+        using var tb = image.ThumbnailImage(thumbnailWidth, thumbnailHeight);
         return tb.WriteToBuffer(ext);
     }
     private static void CheckFolderPath(string folderPath)

@@ -76,6 +76,7 @@ public class SysCodeAppService : ApplicationService, ISysCodeAppService
                 throw new UserFriendlyException($"StandardCode [{input.StandardCode}] is Exist under parentId [{entity.ParentId}]");
             }
         }
+        await ClearCaChe(entity).ConfigureAwait(false);
         ObjectMapper.Map(input, entity);
         entity = await _sysCodeRepository.UpdateAsync(entity).ConfigureAwait(false);
 
@@ -96,6 +97,10 @@ public class SysCodeAppService : ApplicationService, ISysCodeAppService
         await _sysCodeRepository.DeleteAsync(id).ConfigureAwait(false);
         //清空缓存
         await ClearCaChe(entity).ConfigureAwait(false);
+        if (entity.ParentId.HasValue && await _sysCodeRepository.FindAsync(entity.ParentId.Value).ConfigureAwait(false) is { } parent)
+        {
+            await ClearCaChe(parent).ConfigureAwait(false);
+        }
     }
 
     public async Task<SysCodeDto> GetAsync(long id)
@@ -269,6 +274,7 @@ public class SysCodeAppService : ApplicationService, ISysCodeAppService
 
     private async Task SetHasChildrenAsync(long id)
     {
+        await ClearCaChe(await _sysCodeRepository.GetAsync(id).ConfigureAwait(false)).ConfigureAwait(false);
         await _hasChildrenCache.SetAsync($"Platform:Cache:{nameof(SysCode)}:C1:{id}", new SysCodeCacheItem
         {
             HasChildren = true
@@ -281,6 +287,6 @@ public class SysCodeAppService : ApplicationService, ISysCodeAppService
         await _cache.RemoveAsync($"Platform:Cache:{nameof(SysCode)}:W2:{entity.Code}").ConfigureAwait(false);
         await _cache.RemoveAsync($"Platform:Cache:{nameof(SysCode)}:W3:{entity.TopStandardCode}:{entity.StandardCode}").ConfigureAwait(false);
         await _cache.RemoveAsync($"Platform:Cache:{nameof(SysCode)}:W4:{(entity.ParentId ?? 0)}:{entity.StandardCode}").ConfigureAwait(false);
-        await _cache.RemoveAsync($"Platform:Cache:{nameof(SysCode)}:C1:{entity.Id}").ConfigureAwait(false);
+        await _hasChildrenCache.RemoveAsync($"Platform:Cache:{nameof(SysCode)}:C1:{entity.Id}").ConfigureAwait(false);
     }
 }
