@@ -52,9 +52,7 @@ public class BlobFileAppService : ApplicationService, IBlobFileAppService
         var entity = ObjectMapper.Map<CreateBlobFileDto, BlobFile>(input);
         EntityHelper.TrySetId(entity, () => GuidGenerator.Create(), true);
 
-        var entity1 = await _repository.InsertAsync(entity, autoSave: true);
-
-        return ObjectMapper.Map<BlobFile, BlobFileDto>(entity1);
+        return ObjectMapper.Map<BlobFile, BlobFileDto>(await _repository.InsertAsync(entity, autoSave: true));
     }
 
     public async Task<BlobFileDto> UploadFileAsync(UploadFileInputDto input)
@@ -119,10 +117,8 @@ public class BlobFileAppService : ApplicationService, IBlobFileAppService
                 {
                     var strMaxWidth = await _settingProvider.GetOrNullAsync("Platform.BlogStoring.Image.Thumbnail.MaxWidth");
                     var strMaxHeight = await _settingProvider.GetOrNullAsync("Platform.BlogStoring.Image.Thumbnail.MaxHeight");
-                    int maxW = 0;
-                    int maxH = 0;
-                    int.TryParse(strMaxWidth, out maxW);
-                    int.TryParse(strMaxHeight, out maxH);
+                    int.TryParse(strMaxWidth, out var maxW);
+                    int.TryParse(strMaxHeight, out var maxH);
                     if (maxW > 0 || maxH > 0)
                     {
                         thumbnailImage = true;
@@ -203,10 +199,8 @@ public class BlobFileAppService : ApplicationService, IBlobFileAppService
                 {
                     var strMaxWidth = await _settingProvider.GetOrNullAsync("Platform.BlogStoring.Image.Thumbnail.MaxWidth");
                     var strMaxHeight = await _settingProvider.GetOrNullAsync("Platform.BlogStoring.Image.Thumbnail.MaxHeight");
-                    int maxW = 0;
-                    int maxH = 0;
-                    int.TryParse(strMaxWidth, out maxW);
-                    int.TryParse(strMaxHeight, out maxH);
+                    int.TryParse(strMaxWidth, out var maxW);
+                    int.TryParse(strMaxHeight, out var maxH);
                     if (maxW > 0 || maxH > 0)
                     {
                         thumbnailImage = true;
@@ -319,25 +313,25 @@ public class BlobFileAppService : ApplicationService, IBlobFileAppService
         using var image = Image.NewFromBuffer(source);
         int thumbnailWidth = 0;
         int thumbnailHeight = 0;
-        bool isok = false;
+        bool resized = false;
         if (maxW > 0 && image.Width > maxW)
         {
-            isok = true;
-            thumbnailHeight = (int)((double)1 * maxW / image.Width * image.Height);
+            resized = true;
+            thumbnailHeight = (int)((double)maxW / image.Width * image.Height);
             thumbnailWidth = maxW;
         }
-        if (maxH > 0 && (isok ? thumbnailHeight : image.Height) > maxH)
+        if (maxH > 0 && (resized ? thumbnailHeight : image.Height) > maxH)
         {
-            isok = true;
-            thumbnailWidth = (int)((double)1 * maxH / image.Height * image.Width);
+            resized = true;
+            thumbnailWidth = (int)((double)maxH / image.Height * image.Width);
             thumbnailHeight = maxH;
         }
-        if (!isok || thumbnailWidth == 0 || thumbnailHeight == 0)
+        if (!resized || thumbnailWidth == 0 || thumbnailHeight == 0)
         {
             return source;
         }
-        using var tb = image.ThumbnailImage(thumbnailWidth, thumbnailHeight);
-        return tb.WriteToBuffer(ext);
+        using var thumbnail = image.ThumbnailImage(thumbnailWidth, thumbnailHeight);
+        return thumbnail.WriteToBuffer(ext);
     }
     private static void CheckFolderPath(string folderPath)
     {
