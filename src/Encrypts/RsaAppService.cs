@@ -8,7 +8,7 @@ using Volo.Abp.Application.Services;
 namespace IxvoLio.Abp.Platform.Encrypts;
 
 /// <summary>
-/// RSA非对称加密,需要前端引入 jsencrype
+/// RSA非对称加密,需要前端引入 jsencrypt
 /// </summary>
 public class RsaAppService : ApplicationService, IRsaAppService
 {

@@ -76,12 +76,12 @@ public class SysCodeAppService : ApplicationService, ISysCodeAppService
                 throw new UserFriendlyException($"StandardCode [{input.StandardCode}] is Exist under parentId [{entity.ParentId}]");
             }
         }
-        await ClearCaChe(entity).ConfigureAwait(false);
+        await ClearCacheAsync(entity).ConfigureAwait(false);
         ObjectMapper.Map(input, entity);
         entity = await _sysCodeRepository.UpdateAsync(entity).ConfigureAwait(false);
 
         //清空缓存
-        await ClearCaChe(entity).ConfigureAwait(false);
+        await ClearCacheAsync(entity).ConfigureAwait(false);
 
         return ObjectMapper.Map<SysCode, SysCodeDto>(entity);
     }
@@ -96,10 +96,10 @@ public class SysCodeAppService : ApplicationService, ISysCodeAppService
         var entity = await _sysCodeRepository.GetAsync(id).ConfigureAwait(false);
         await _sysCodeRepository.DeleteAsync(id).ConfigureAwait(false);
         //清空缓存
-        await ClearCaChe(entity).ConfigureAwait(false);
+        await ClearCacheAsync(entity).ConfigureAwait(false);
         if (entity.ParentId.HasValue && await _sysCodeRepository.FindAsync(entity.ParentId.Value).ConfigureAwait(false) is { } parent)
         {
-            await ClearCaChe(parent).ConfigureAwait(false);
+            await ClearCacheAsync(parent).ConfigureAwait(false);
         }
     }
 
@@ -235,9 +235,9 @@ public class SysCodeAppService : ApplicationService, ISysCodeAppService
     public async Task<List<SysCodeDto>> GetByParentStandardCodeAsync(string parentStandardCode, string topStandardCode)
     {
 
-        var code = await _sysCodeRepository.GetAsync(oo => oo.StandardCode == parentStandardCode && oo.TopStandardCode.Equals(topStandardCode) && oo.Flag == 1).ConfigureAwait(false);
+        var parent = await _sysCodeRepository.GetAsync(x => x.StandardCode == parentStandardCode && x.TopStandardCode.Equals(topStandardCode) && x.Flag == 1).ConfigureAwait(false);
 
-        var entities = await _sysCodeRepository.GetListAsync(oo => oo.ParentId == code.Id && oo.Flag == 1).ConfigureAwait(false);
+        var entities = await _sysCodeRepository.GetListAsync(x => x.ParentId == parent.Id && x.Flag == 1).ConfigureAwait(false);
 
         var dtoList = ObjectMapper.Map<List<SysCode>, List<SysCodeDto>>(entities).OrderBy(x => x.SortIndex).ToList();
         foreach (var dto in dtoList)
@@ -249,9 +249,9 @@ public class SysCodeAppService : ApplicationService, ISysCodeAppService
 
     public async Task<List<SysCodeDto>> GetByParentIdAsync(long parentId)
     {
-        var code = await _sysCodeRepository.GetAsync(parentId).ConfigureAwait(false);
+        var parent = await _sysCodeRepository.GetAsync(parentId).ConfigureAwait(false);
 
-        var entities = await _sysCodeRepository.GetListAsync(oo => oo.ParentId == code.Id && oo.Flag == 1).ConfigureAwait(false);
+        var entities = await _sysCodeRepository.GetListAsync(x => x.ParentId == parent.Id && x.Flag == 1).ConfigureAwait(false);
 
         var dtoList = ObjectMapper.Map<List<SysCode>, List<SysCodeDto>>(entities).OrderBy(x => x.SortIndex).ToList();
         foreach (var dto in dtoList)
@@ -274,14 +274,14 @@ public class SysCodeAppService : ApplicationService, ISysCodeAppService
 
     private async Task SetHasChildrenAsync(long id)
     {
-        await ClearCaChe(await _sysCodeRepository.GetAsync(id).ConfigureAwait(false)).ConfigureAwait(false);
+        await ClearCacheAsync(await _sysCodeRepository.GetAsync(id).ConfigureAwait(false)).ConfigureAwait(false);
         await _hasChildrenCache.SetAsync($"Platform:Cache:{nameof(SysCode)}:C1:{id}", new SysCodeCacheItem
         {
             HasChildren = true
         }).ConfigureAwait(false);
     }
 
-    private async Task ClearCaChe(SysCode entity)
+    private async Task ClearCacheAsync(SysCode entity)
     {
         await _cache.RemoveAsync($"Platform:Cache:{nameof(SysCode)}:W1:{entity.Id}").ConfigureAwait(false);
         await _cache.RemoveAsync($"Platform:Cache:{nameof(SysCode)}:W2:{entity.Code}").ConfigureAwait(false);
